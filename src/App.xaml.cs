@@ -36,8 +36,8 @@ public partial class App : System.Windows.Application
             return;
         }
 
-        _store = new ClipboardStore(500);
         var config = Config.Load();
+        _store = new ClipboardStore(config.history_limit);
         LanguageManager.SetLanguage(config.language);
         _syncManager = new SyncManager(_store);
 
@@ -209,7 +209,7 @@ public partial class App : System.Windows.Application
         var config = Config.Load();
         if (text.Length < config.min_length) return; 
 
-        _store.AddItem(text, Environment.MachineName);
+        _store.AddItem(text, config.device_name);
         
         // Update UI
         if (_historyWindow != null && _historyWindow.IsVisible)
