@@ -203,4 +203,9 @@ public partial class MainWindow : Window
     {
         System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("https://buymeacoffee.com/clipdev") { UseShellExecute = true });
     }
+
+    private void GetCloudKey_Click(object sender, RoutedEventArgs e)
+    {
+        System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(_config.cloud_api_url) { UseShellExecute = true });
+    }
 }
