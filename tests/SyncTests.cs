@@ -23,7 +23,8 @@ namespace CopySync.Tests
 
         public Servers()
         {
-            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(_dir, "config"));
+            // ApplicationData follows XDG_CONFIG_HOME on Linux, once the folder exists
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Directory.CreateDirectory(Path.Combine(_dir, "config")).FullName);
             Directory.CreateDirectory(Path.Combine(_dir, "www"));
             File.WriteAllText(Path.Combine(_dir, "htpasswd"), "alice:{PLAIN}secret\n");
             File.WriteAllText(Path.Combine(_dir, "nginx.conf"), $@"user root;
