@@ -39,6 +39,7 @@ namespace CopySync.Models
         {
             lock (_lock)
             {
+                item = _items.FirstOrDefault(i => i.Text == item.Text) ?? item; // A sync may have replaced the shown item
                 item.IsPinned = !item.IsPinned;
                 item.Modified = DateTime.Now;
                 Normalize();
