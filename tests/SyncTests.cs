@@ -47,7 +47,7 @@ http {{
             var nginx = File.Exists("/usr/sbin/nginx") ? "/usr/sbin/nginx" : "nginx";
             _nginx = Start(nginx, $"-p {_dir} -c {_dir}/nginx.conf -e {_dir}/error.log -g \"daemon off;\"", DavPort);
             var stub = Path.Combine(AppContext.BaseDirectory, "CopySync.Stubs.dll");
-            _stub = Start("dotnet", $"{stub} --urls http://127.0.0.1:{StubPort} --user alice --password secret --Logging:LogLevel:Default=Warning", StubPort);
+            _stub = Start("dotnet", $"{stub} --urls http://127.0.0.1:{StubPort} --user alice --password secret --session-timeout 2 --Logging:LogLevel:Default=Warning", StubPort);
         }
 
         // Starts a server and waits until its port answers
@@ -136,6 +136,29 @@ http {{
         {
             SaveConfig(mode, "wrong");
             await Assert.ThrowsAnyAsync<Exception>(() => new SyncManager(new ClipboardStore(50)).SyncAsync());
+        }
+
+        [Fact]
+        public async Task AnExpiredSynologySessionFailsOneSyncThenLogsInAgain()
+        {
+            SaveConfig("synology", "secret");
+            var deviceA = new ClipboardStore(50);
+            deviceA.AddItem("from A", "A");
+            var managerA = new SyncManager(deviceA);
+            await managerA.SyncAsync();
+            await Task.Delay(3000); // the stub ends a session after 2 idle seconds
+
+            var deviceB = new ClipboardStore(50);
+            deviceB.AddItem("from B", "B");
+            await new SyncManager(deviceB).SyncAsync();
+
+            // A's sid has run out: that sync must fail, not upload A's history over B's
+            await Assert.ThrowsAnyAsync<Exception>(managerA.SyncAsync);
+            await managerA.SyncAsync();
+            Assert.Contains("from B", deviceA.GetItems().Select(i => i.Text));
+
+            // Leave the NAS's sync file empty for the other tests
+            await new SynologySyncProvider($"127.0.0.1:{_servers.StubPort}", "alice", "secret").UploadAsync(new ClipboardStore(50).ToJson());
         }
     }
 }

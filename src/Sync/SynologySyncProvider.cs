@@ -79,13 +79,18 @@ namespace CopySync.Sync
 
                 var result = await response.Content.ReadAsByteArrayAsync();
                 
-                // Synology hata durumunda da 200 dönüp JSON verebilir
+                // Synology hata durumunda da 200 dönüp JSON verebilir: 408 dosya yok, diğer hatalarda
+                // (ör. 119, oturum düştü) sid bırakılır, sonraki senkronda yeniden giriş yapılır
                 if (result.Length < 500) {
                     try {
                         var jsonDoc = JsonDocument.Parse(result);
                         if (jsonDoc.RootElement.TryGetProperty("success", out var successProp) && !successProp.GetBoolean())
-                            return null;
-                    } catch {}
+                        {
+                            if (jsonDoc.RootElement.GetProperty("error").GetProperty("code").GetInt32() == 408) return null;
+                            _sid = null;
+                            throw new HttpRequestException("Synology download failed: " + Encoding.UTF8.GetString(result));
+                        }
+                    } catch (Exception ex) when (ex is not HttpRequestException) {}
                 }
 
                 return result;
@@ -93,7 +98,7 @@ namespace CopySync.Sync
             catch (Exception ex)
             {
                 Console.WriteLine("Synology Download error: " + ex.Message);
-                return null;
+                throw;
             }
         }
 
@@ -120,6 +125,7 @@ namespace CopySync.Sync
                 var resJson = JsonDocument.Parse(resStr).RootElement;
                 if (!resJson.GetProperty("success").GetBoolean())
                 {
+                    _sid = null;
                     throw new Exception("Synology upload failed: " + resStr);
                 }
             }
