@@ -25,8 +25,7 @@ namespace CopySync.Sync
             _user = user;
             _pass = pass;
             
-            var handler = new HttpClientHandler();
-            _httpClient = new HttpClient(handler);
+            _httpClient = new HttpClient();
             _httpClient.Timeout = TimeSpan.FromSeconds(20);
         }
 
