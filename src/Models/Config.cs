@@ -22,7 +22,7 @@ namespace CopySync.Models
         public string cloud_api_url { get; set; } = "https://api.cloudclip.example";
         public string cloud_key { get; set; } = "";
         public string device_name { get; set; } = Environment.MachineName;
-        public string sync_mode { get; set; } = "webdav"; // webdav, synology
+        public string sync_mode { get; set; } = "webdav"; // webdav, cloud, synology
         public string synology_host { get; set; } = "";
 
         public void SetPassword(string plainText)
